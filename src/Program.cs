@@ -13,9 +13,8 @@ namespace rerun
             outlog.Source = "PowerBIOSServer_Out";
             outlog.Log = "OutLog";
             outlog.EnableRaisingEvents = true;
-            // CreateEventSource runs only when the log is missing, so a missing source under an
-            // existing log is never registered here.
-            if (!EventLog.Exists(outlog.Log))
+            // Registers the source under OutLog when it is missing.
+            if (!EventLog.SourceExists(outlog.Source))
             {
                 EventLog.CreateEventSource(outlog.Source, outlog.Log);
             }
