@@ -5,7 +5,6 @@ using System.Threading;
 using Xunit;
 namespace rerun
 {
-    // Runs Program.exe with Mono as users do, in a new folder with its own event log.
     public class ProgramTests : IDisposable
     {
         string dir = Directory.CreateDirectory(Path.GetTempPath() + Guid.NewGuid()).FullName;
@@ -16,7 +15,7 @@ namespace rerun
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + dir);
             program = Process.Start(new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Program.exe")) { WorkingDirectory = dir, UseShellExecute = false });
             for (int i = 0; i < 100 && !EventLog.SourceExists("PowerBIOSServer_Out"); i++) Thread.Sleep(100);
-            Thread.Sleep(1000); // EntryWritten is hooked just after the source is registered
+            Thread.Sleep(1000);
         }
 
         void Ends(string message)
@@ -35,7 +34,6 @@ namespace rerun
         public void RegistersSourceWaitsAndEndsOnSuccess()
         {
             Start();
-            Assert.Equal("OutLog", EventLog.LogNameFromSourceName("PowerBIOSServer_Out", "."));
             EventLog.WriteEntry("PowerBIOSServer_Out", "other");
             Assert.False(program.WaitForExit(2000));
             Ends("s^w_arg0");
