@@ -52,18 +52,19 @@ namespace rerun
                     if (sc.Status != ServiceControllerStatus.Stopped)
                     {
                         sc.Stop();
-                        System.Threading.Thread.Sleep(2000); // Wait for the stop process to complete
+                        sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30)); // Wait for the stop process to complete
                     }
                     // Refresh updates the cached status after the stop wait, so Start sees the
                     // current state.
                     sc.Refresh();
                     sc.Start();
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    Console.Error.WriteLine(ex.Message);
+                    Environment.ExitCode = 1;
                 }
-                // Set even when the restart throws, because the empty catch swallows the error; a
+                // Set even when the restart throws, after reporting it; a
                 // failure report always ends the program.
                 w_arg0_OK = true;
             }

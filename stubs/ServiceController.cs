@@ -20,5 +20,6 @@ namespace System.ServiceProcess
         public void Refresh() { }
         public void Stop() { File.AppendAllText(FileName, "Stopped\n"); }
         public void Start() { File.AppendAllText(FileName, "Running\n"); }
+        public void WaitForStatus(ServiceControllerStatus status, TimeSpan timeout) { if (!Threading.SpinWait.SpinUntil(() => Status == status, timeout)) throw new TimeoutException(); }
     }
 }

@@ -18,11 +18,11 @@ namespace rerun
             Thread.Sleep(1000);
         }
 
-        void Ends(string message)
+        void Ends(string message, int code = 0)
         {
             EventLog.WriteEntry("PowerBIOSServer_Out", message);
             Assert.True(program.WaitForExit(10000));
-            Assert.Equal(0, program.ExitCode);
+            Assert.Equal(code, program.ExitCode);
         }
 
         public void Dispose()
@@ -52,7 +52,7 @@ namespace rerun
         public void FailureEndsWhenRestartThrows()
         {
             Start();
-            Ends("arg0_fail");
+            Ends("arg0_fail", 1);
         }
     }
 }
